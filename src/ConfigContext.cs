@@ -21,7 +21,7 @@ namespace Welririx.Core.ConfigurationNew
 		private IDictionary<string, object> _ConfigurationLocks = null;
 		
 		private readonly IConfigurationInfo _ConfigInfo = null;
-		private readonly ChangeLevel _ChangeLevel = null;
+		private readonly ChangeLevel _ChangeLevel;
 		private readonly string _BaseConfigPath = null;
 		private readonly CultureInfo _Culture = null;
 		private readonly string _RegionString = null;
@@ -106,9 +106,9 @@ namespace Welririx.Core.ConfigurationNew
 		internal void AssertIsProperlyLocalized(ChangeLevel level)
 		{
 			// Language-level work needs a language and region-level work needs a region; levels
-			// below ByLanguage need neither.
-			bool properlyLocalized = (level < ChangeLevel.ByLanguage || this.LanguageString != null) && 
-				(level < ChangeLevel.ByRegion || this.RegionString != null);
+			// below LocalizationLanguage need neither.
+			bool properlyLocalized = (level < ChangeLevel.LocalizationLanguage || this.LanguageString != null) && 
+				(level < ChangeLevel.LocalizationCulture || this.RegionString != null);
 
 			if (!properlyLocalized)
 			{
