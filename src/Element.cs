@@ -1007,6 +1007,8 @@ namespace Welririx.Core.ConfigurationNew
 
 		protected void SetStringAttributeEncrypted(string attributeName, string attributeValue)
 		{
+			var encryptionManager = new EncryptionManager<RSAEncryption>();
+			SetStringAttribute(attributeName, encryptionManager.Algorithm.Encrypt(attributeValue));
 		}
 
 		protected void SetIntAttribute(string attributeName, int? attributeValue)

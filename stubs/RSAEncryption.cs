@@ -18,6 +18,12 @@ namespace Infor.Security.Cryptography.EncryptionAlgorithms
 			get { return "{RSA}"; }
 		}
 
+		public string Encrypt(string plainText)
+		{
+			byte[] plain = Encoding.UTF8.GetBytes(plainText);
+			return EncryptedPrefix + Convert.ToBase64String(Run(rsa => rsa.Encrypt(plain, true)));
+		}
+
 		/// <summary>
 		/// With allowPlainText a value without EncryptedPrefix comes back as it is; without it,
 		/// such a value throws.
