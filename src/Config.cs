@@ -713,13 +713,12 @@ namespace Welririx.Core.ConfigurationNew
             foreach (ChangeLevel level in levels)
             {
                 // The first (lowest) level is skipped, and every level up to _PartialLevel creates
-                // a file. The filename uses _PartialLevel, not the loop's level, so each pass
-                // writes the same path.
+                // a file.
                 if ((level <= _PartialLevel) && (level > levels[0]))
                 {
                     // Create a more junior change log now
                     //
-                    String changeLogFilename = _Context.CreateChangeLogFilename(_ConfigName, _PartialLevel);
+                    String changeLogFilename = _Context.CreateChangeLogFilename(_ConfigName, level);
                     XmlDocument junior = CreateInitialDoc();
                     junior.Save(changeLogFilename);
                 }
