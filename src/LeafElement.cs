@@ -16,9 +16,9 @@ namespace Welririx.Core.ConfigurationNew
 		/// <summary>Throws an exception</summary>
 		sealed override protected Element CreateChildElement(string tagName)
 		{
-			// Every attempt to add a child fails, reporting the leaf's tag name and the tag that
-			// was requested.
-			throw new Exception(string.Format(LocalizedStringWrapper.Error_LeafChildren, this.TagName, tagName));
+			// Every attempt to add a child fails, reporting the tag that was requested and the
+			// leaf's tag name.
+			throw new Exception(string.Format(LocalizedStringWrapper.Error_LeafChildren, tagName, this.TagName));
 		}
 
 		/// <summary>

@@ -249,8 +249,8 @@ namespace Welririx.Core.ConfigurationNew
 				}
 				catch (Exception) 
 				{
-					// Called as Format(text, leaf tag, requested tag), so {0} holds the leaf and
-					// {1} the requested child.
+					// Called as Format(text, requested tag, leaf tag), so {0} holds the requested
+					// child and {1} the leaf.
 					return "!Resource! Attempting to add node <{0}> to node <{1}>: This type of node may not have children."; 
 				}
 			}
