@@ -680,9 +680,9 @@ namespace Welririx.Core.ConfigurationNew
 			AssertNotDisposed();
 
 			// Parsed enum values are cached per attribute name. A missing or empty attribute
-			// caches null, so it stays null until SetStringAttribute evicts the entry. A parse
-			// failure throws from the factory, so nothing is cached and the next read parses
-			// again.
+			// caches null, so it stays null until SetStringAttribute or RemoveAttribute evicts the
+			// entry. A parse failure throws from the factory, so nothing is cached and the next
+			// read parses again.
 			var value = _objectCache.GetOrAdd(attributeName, attribute =>
 			{
 				if (typeof (T).IsEnum)
@@ -1106,6 +1106,8 @@ namespace Welririx.Core.ConfigurationNew
 				{
 					_Config.OnBeforeRemoveAttribute(this, attributeName);
 					_XmlElement.RemoveAttribute(attributeName);
+					ValueType valueType;
+					_objectCache.TryRemove(attributeName, out valueType);
 					OnAfterRemoveAttribute(attributeName);
 					if (_Parent != null)
 					{
