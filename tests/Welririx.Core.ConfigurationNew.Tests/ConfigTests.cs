@@ -26,8 +26,7 @@ namespace Welririx.Core.ConfigurationNew.Tests
 		public void GetConfig_ReplaysEveryLogCommand()
 		{
 			ConfigContext context = Context();
-			Directory.CreateDirectory(context.GetPhysicalDirectoryName(TestConfig.Name));
-			File.WriteAllText(context.CreateChangeLogFilename(TestConfig.Name, ChangeLevel.Baseline),
+			WriteBaselineLog(context,
 				@"<CHANGES><CHANGE>
 					<CREATE nodeId='-1' rootNodeId='0' tagName='settings' />
 					<ADD nodeId='0' childNodeId='1' tagName='sites' />

@@ -85,8 +85,7 @@ namespace Welririx.Core.ConfigurationNew.Tests
 		public void ObsoleteElements_KeepTheirNameAndChildren()
 		{
 			ConfigContext context = Context();
-			System.IO.Directory.CreateDirectory(context.GetPhysicalDirectoryName(TestConfig.Name));
-			System.IO.File.WriteAllText(context.CreateChangeLogFilename(TestConfig.Name, ChangeLevel.Baseline),
+			WriteBaselineLog(context,
 				"<CHANGES><CHANGE><CREATE nodeId='-1' rootNodeId='0' tagName='settings' /><ADD nodeId='0' childNodeId='1' tagName='gadget' />"
 				+ "<ADD nodeId='1' childNodeId='2' tagName='part' /></CHANGE></CHANGES>");
 

@@ -221,6 +221,12 @@ namespace Welririx.Core.ConfigurationNew.Tests
 			return context.GetConfig(TestConfig.Name);
 		}
 
+		protected static void WriteBaselineLog(ConfigContext context, string changes)
+		{
+			Directory.CreateDirectory(context.GetPhysicalDirectoryName(TestConfig.Name));
+			File.WriteAllText(context.CreateChangeLogFilename(TestConfig.Name, ChangeLevel.Baseline), changes);
+		}
+
 		protected string LogText(ConfigContext context, ChangeLevel level)
 		{
 			return File.ReadAllText(context.CreateChangeLogFilename(TestConfig.Name, level));
