@@ -20,6 +20,7 @@ namespace Welririx.Core.ConfigurationNew
         readonly XmlDocument _Document;
         readonly String _ConfigName;
         readonly ConfigContext _Context;
+        string _CombinedSteps = String.Empty;
 
         internal ChangeRecord(ConfigContext context, XmlDocument document, ChangeLevel changeLevel, string configName)
         {
@@ -82,7 +83,10 @@ namespace Welririx.Core.ConfigurationNew
             // Pending changes are cleared only if the file time shows a write at or after the
             // start of this save. Otherwise they stay, and a later save will write them again.
             if (modified >= now)
+            {
                 _ChangeList.Clear();
+                _CombinedSteps = String.Empty;
+            }
             return modified;
         }
 
@@ -98,6 +102,12 @@ namespace Welririx.Core.ConfigurationNew
                 // name.
                 string newFileName = string.Format("{0}_Backup_{1}.config", rawFileName, DateTime.Now.ToString("yyyyMMddHHmmssfff"));
                 File.Copy(changeLogFileInfo.FullName, Path.Combine(changeLogFileInfo.DirectoryName, newFileName));
+                // The old steps, in file order, go ahead of the pending ones in the next save.
+                XmlDocument oldLog = new XmlDocument();
+                oldLog.XmlResolver = null;
+                oldLog.Load(changeLogFileInfo.FullName);
+                foreach (XmlNode oldChange in oldLog.SelectNodes("/*/CHANGE"))
+                    _CombinedSteps += oldChange.InnerXml;
                 File.Delete(changeLogFileInfo.FullName);
             }
         }
@@ -167,7 +177,7 @@ namespace Welririx.Core.ConfigurationNew
 
             changeNode.SetAttribute("timeUtc", time);
             changeNode.SetAttribute("checksum", happyBirthdayHAL9000);
-            changeNode.InnerXml = stringWriter.ToString();
+            changeNode.InnerXml = _CombinedSteps + stringWriter.ToString();
 
             try
             {

@@ -526,8 +526,8 @@ namespace Welririx.Core.ConfigurationNew
 
                     lock (this.GetType())
                     {
-                        // The existing change log is renamed as a backup before saving, so changes
-                        // are combined into a fresh file and the old one is not appended to.
+                        // The existing change log is kept as a backup; its steps and the pending
+                        // ones are combined into a single CHANGE in a fresh file.
                         _ChangeRecord.RenameAsBackup();
                         _ChangeRecord.Save(comments);
                     }

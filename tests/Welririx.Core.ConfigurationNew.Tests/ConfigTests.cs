@@ -86,7 +86,7 @@ namespace Welririx.Core.ConfigurationNew.Tests
 		}
 
 		[Fact]
-		public void SaveAndCombineChanges_KeepsTheOldLogAsBackup()
+		public void SaveAndCombineChanges_CombinesTheOldLogAndKeepsItAsBackup()
 		{
 			ConfigContext context = Context();
 			IEditableConfig clone = Load(context).CreateWritableClone();
@@ -103,6 +103,7 @@ namespace Welririx.Core.ConfigurationNew.Tests
 			Assert.Single(Regex.Matches(log, "<CHANGE ").Cast<Match>());
 			Assert.Contains("second", log);
 			Assert.DoesNotContain("first", log);
+			Assert.Equal("settings[sites[site name=a value=1]]", Dump(Load(Context()).RootElement));
 		}
 
 		[Fact]
