@@ -78,15 +78,11 @@ namespace Welririx.Core.ConfigurationNew
             // again in its constructor.
             configuration.SetAttribute("nextNodeId", Utilities.GetUnqualifiedNodeId(_NextQualifiedNodeId).ToString());
 
-            DateTime now = DateTime.UtcNow;
             DateTime modified = SaveChangeLog(comment);
-            // Pending changes are cleared only if the file time shows a write at or after the
-            // start of this save. Otherwise they stay, and a later save will write them again.
-            if (modified >= now)
-            {
-                _ChangeList.Clear();
-                _CombinedSteps = String.Empty;
-            }
+            // Pending changes are cleared once the log is written, whatever the file time says:
+            // a coarse or lagging file clock must not make a later save write them again.
+            _ChangeList.Clear();
+            _CombinedSteps = String.Empty;
             return modified;
         }
 

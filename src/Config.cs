@@ -679,10 +679,11 @@ namespace Welririx.Core.ConfigurationNew
 
         void IOriginalConfig.OnAfterCloneSaved(int cloneId)
         {
-            // Clearing both fields makes LoadFromXml start from a clean state; the root is rebuilt
-            // only when the merged timestamp is newer.
+            // Clearing both fields and the last load time makes LoadFromXml start from a clean
+            // state and rebuild the root, even when the merged timestamp is not newer.
             _Document = null;
             _RootElement = null;
+            _LastChangedTime = DateTime.MinValue;
             this.LoadFromXml(_PartialLevel);
             _CloneId = cloneId + 1;
         }

@@ -52,6 +52,10 @@ namespace Welririx.Core.ConfigurationNew.Tests
 		public void Save_WritesOneChangeAndReloadsTheOriginal()
 		{
 			ConfigContext context = Context();
+			// A baseline dated ahead, as on a share whose clock runs fast, keeps the merged time
+			// from passing the last load; the original must reload after the save all the same.
+			WriteBaselineLog(context, "<CHANGES><CHANGE><CREATE nodeId='-1' rootNodeId='0' tagName='settings' /></CHANGE></CHANGES>");
+			File.SetLastWriteTimeUtc(context.CreateChangeLogFilename(TestConfig.Name, ChangeLevel.Baseline), DateTime.UtcNow.AddDays(1));
 			IEditableConfig original = Load(context);
 			IEditableConfig clone = original.CreateWritableClone();
 			IEditableElement root = clone.RootElement;
