@@ -325,8 +325,11 @@ namespace Welririx.Core.ConfigurationNew
             // those from CreateNewBaselineConfig) from triggering a reload loop.
             if (!e.Name.ToLower().Contains("debug"))
             {
-                // This ensures that only a single thread is going to try to accomplish this work
+                // This ensures that only a single thread is going to try to accomplish this work.
+                // The clone-id lock comes first, in the order a save takes both, so a reload
+                // cannot change the document and clone id while a clone is made or saved.
                 //
+                Monitor.Enter(CloneIdLock);
                 Monitor.Enter(this.GetType());
                 try
                 {
@@ -352,6 +355,7 @@ namespace Welririx.Core.ConfigurationNew
                 finally
                 {
                     Monitor.Exit(this.GetType());
+                    Monitor.Exit(CloneIdLock);
                 }
             }
         }
@@ -417,11 +421,14 @@ namespace Welririx.Core.ConfigurationNew
         /// </summary>
         protected Config CreateWritableClone()
         {
-            // Clone the entire document
+            // Clone the entire document, under the same lock as the clone id it is paired with
             //
-            XmlDocument cloneDocument = (XmlDocument)_Document.CloneNode(true);
+            lock (CloneIdLock)
+            {
+                XmlDocument cloneDocument = (XmlDocument)_Document.CloneNode(true);
 
-            return this.CreateWritableClone(cloneDocument);
+                return this.CreateWritableClone(cloneDocument);
+            }
         }
 
 
