@@ -3,6 +3,7 @@ namespace Welririx.Core.ConfigurationNew
 	using System;
 	using System.IO;
 	using System.Globalization;
+	using System.Collections.Concurrent;
 	using System.Collections.Generic;
 
 	#region Interface
@@ -16,7 +17,8 @@ namespace Welririx.Core.ConfigurationNew
 		private IDictionary<string, Config> _Configurations = null;
 		/// <summary>
 		/// Per-name lock objects, so loading one configuration does not block callers loading a
-		/// different one; both dictionaries are created together under _DictionaryLock.
+		/// different one; both dictionaries are created together under _DictionaryLock, and are
+		/// concurrent ones, since they are read and written under different locks.
 		/// </summary>
 		private IDictionary<string, object> _ConfigurationLocks = null;
 		
@@ -202,13 +204,13 @@ namespace Welririx.Core.ConfigurationNew
 				{
 					if (_Configurations == null)
 					{
-						_ConfigurationLocks = new Dictionary<string, object>();
-						_Configurations = new Dictionary<string, Config>();
+						_ConfigurationLocks = new ConcurrentDictionary<string, object>();
+						_Configurations = new ConcurrentDictionary<string, Config>();
 					}
 				}
 			}
-			// These unlocked reads run while other threads may be writing under a different lock
-			// object.
+			// These unlocked reads may run while other threads write under a different lock
+			// object, which the concurrent dictionaries allow.
 			if (!_Configurations.ContainsKey(configName))
 			{
 				if (!_ConfigurationLocks.ContainsKey(configName))
