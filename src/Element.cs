@@ -1612,12 +1612,11 @@ namespace Welririx.Core.ConfigurationNew
 		}
 
 		/// <summary>
-		/// The foreach casts every child node to XmlElement, so text or comment nodes in the source
-		/// would throw an InvalidCastException.
+		/// Only element children are copied; text or comment nodes in the source are skipped.
 		/// </summary>
 		private static void CopyFromXml(IEditableElement element, XmlNodeList childNodes, CopyFromXmlOptions options)
 		{
-			foreach (XmlElement child in childNodes)
+			foreach (XmlElement child in childNodes.OfType<XmlElement>())
 			{
 				element.CopyFromXml(child, options);
 			}

@@ -22,7 +22,7 @@ namespace Welririx.Core.ConfigurationNew
         {
             // Every element in the copied subtree, including its root, gets a new id, so copies
             // never collide with their source.
-            XmlNodeList qualifiedNodes = newNode.SelectNodes("descendant-or-self::node()");
+            XmlNodeList qualifiedNodes = newNode.SelectNodes("descendant-or-self::*");
             foreach (XmlElement sameNode in qualifiedNodes)
             {
                 // Throws if an element lacks a numeric nodeId attribute.

@@ -41,10 +41,9 @@ namespace Welririx.Core.ConfigurationNew.Conversion
             StringWriter stringWriter = new StringWriter();
             XmlWriter writer = new XmlTextWriter(stringWriter);
 
-            // Every node is visited in document order, so each parent's CREATE or ADD is written
-            // before any step that refers to its nodeId. The cast assumes only elements are found
-            // here; a text or comment node would throw.
-            XmlNodeList all = document.SelectNodes("/descendant::node()");
+            // Every element is visited in document order, so each parent's CREATE or ADD is written
+            // before any step that refers to its nodeId. Text, comment and other nodes are skipped.
+            XmlNodeList all = document.SelectNodes("/descendant::*");
             foreach (XmlElement current in all)
             {
                 // Each element must carry a numeric nodeId attribute; a missing one makes

@@ -6,6 +6,7 @@ namespace Welririx.Core.ConfigurationNew.Tests
 	using System.Linq;
 	using System.Text.RegularExpressions;
 	using System.Threading;
+	using Welririx.Core.ConfigurationNew.Conversion;
 	using Xunit;
 
 	public class ConfigTests : ConfigTestBase
@@ -205,6 +206,10 @@ namespace Welririx.Core.ConfigurationNew.Tests
 			{
 				Assert.DoesNotContain("<CHANGE", LogText(context, level));
 			}
+
+			// A merged document converted as it is, with the comment the merge puts in it.
+			BaselineChangeCreator.ConvertTotalMergeToBaselineChange(((IOriginalConfig)Load(Context())).Document, context, TestConfig.Name);
+			Assert.Equal(before, Dump(Load(Context()).RootElement));
 		}
 
 		[Fact]

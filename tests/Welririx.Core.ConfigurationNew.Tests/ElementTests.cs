@@ -48,7 +48,7 @@ namespace Welririx.Core.ConfigurationNew.Tests
 			IEditableElement root = NewRoot();
 			AddSite(root.AppendNewChild("sites"), "a", "1");
 
-			root.CopyFromXml(Xml("<sites><site name='a' value='2' /><site name='b' value='3' /></sites>"),
+			root.CopyFromXml(Xml("<sites><!-- pasted --><site name='a' value='2' /><site name='b' value='3' /></sites>"),
 				CopyFromXmlOptions.DeepCopy | CopyFromXmlOptions.AllowMerge);
 			Assert.Equal("settings[sites[site name=a value=2,site name=b value=3]]", Dump(root));
 
