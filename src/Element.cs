@@ -557,7 +557,7 @@ namespace Welririx.Core.ConfigurationNew
 				{
 					try
 					{
-						return Double.Parse(attrValue, NumberStyles.Any);
+						return Double.Parse(attrValue, NumberStyles.Any, CultureInfo.InvariantCulture);
 					}
 					catch (FormatException e)
 					{
@@ -583,7 +583,7 @@ namespace Welririx.Core.ConfigurationNew
 				{
 					try
 					{
-						return Decimal.Parse(attrValue, NumberStyles.Any);
+						return Decimal.Parse(attrValue, NumberStyles.Any, CultureInfo.InvariantCulture);
 					}
 					catch (FormatException e)
 					{
@@ -609,7 +609,7 @@ namespace Welririx.Core.ConfigurationNew
 				{
 					try
 					{
-						return Double.Parse(attrValue, NumberStyles.Any);
+						return Double.Parse(attrValue, NumberStyles.Any, CultureInfo.InvariantCulture);
 					}
 					catch (FormatException e)
 					{

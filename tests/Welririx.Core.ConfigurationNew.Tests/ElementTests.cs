@@ -2,7 +2,9 @@ namespace Welririx.Core.ConfigurationNew.Tests
 {
 	using System;
 	using System.Collections.Generic;
+	using System.Globalization;
 	using System.Linq;
+	using System.Threading;
 	using System.Xml;
 	using Infor.Security.Cryptography;
 	using Infor.Security.Cryptography.EncryptionAlgorithms;
@@ -137,8 +139,18 @@ namespace Welririx.Core.ConfigurationNew.Tests
 			element.SetAttribute("empty", "");
 
 			Assert.Equal(42, site.ReadInt("value"));
-			Assert.Equal(1.5, site.ReadDouble("d"));
-			Assert.Equal(2.25m, site.ReadDecimal("m"));
+			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				// Written with the invariant culture, read back the same under a comma-decimal one.
+				Assert.Equal(1.5, site.ReadDouble("d"));
+				Assert.Equal(2.25m, site.ReadDecimal("m"));
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = culture;
+			}
 			Assert.True(site.ReadBool("b"));
 			Assert.Equal('x', site.ReadChar("c"));
 			Assert.Equal(Shade.Green, site.ReadShade("shade"));
