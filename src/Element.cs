@@ -1113,7 +1113,6 @@ namespace Welririx.Core.ConfigurationNew
 					{
 						_Parent.OnAfterChildRemoveAttribute(this, attributeName);
 					}
-					_Config.OnBeforeRemoveAttribute(this, attributeName);
 				}
 			}
 		}
