@@ -72,11 +72,13 @@ namespace Welririx.Core.ConfigurationNew
         /// <returns>The typescript interface for that type</returns>
         public TypescriptInterface Convert(Type type)
         {
+            String typeName = GetTypeName(type);
+
             // The type is registered before its members are converted (see below), so
             // self-referencing or cyclic types end up here instead of recursing forever.
-            if (types.ContainsKey(type.Name))
+            if (types.ContainsKey(typeName))
             {
-                return types[type.Name];
+                return types[typeName];
             }
 
             TypescriptInterface output;
@@ -84,22 +86,23 @@ namespace Welririx.Core.ConfigurationNew
             if (type.IsEnum)
             {
                 output = new EnumInterface(type);
-                types.Add(type.Name, output);
+                types.Add(typeName, output);
 
                 return output;
             }
 
-            if (type.IsGenericType)
+            if (type.IsGenericType || type.IsArray)
             {
-                // Only the first generic argument is used, so Dictionary<K,V> becomes Array<K>.
-                Type generic = type.GetGenericArguments()[0];
+                // Only the first generic argument is used, so Dictionary<K,V> becomes Array<K>;
+                // an array uses its element type.
+                Type generic = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];
 
                 // Convert Nullable<T> to <primitive>?
                 if (type.IsValueType && type.Name == "Nullable`1")
                 {
                     // Nullable<T> maps straight to T's TypeScript name; optionality comes from the
                     // "?" that every field already gets.
-                    String nullName = "Nullable+" + generic.Name;
+                    String nullName = "Nullable+" + GetTypeName(generic);
 
                     if (types.ContainsKey(nullName))
                     {
@@ -119,7 +122,7 @@ namespace Welririx.Core.ConfigurationNew
                     // List<T> qualifies by way of IEnumerable<T>.
                     if (null != iface.GetInterface("System.Collections.IEnumerable"))
                     {
-                        String arrayName = "Array+" + generic.Name;
+                        String arrayName = "Array+" + GetTypeName(generic);
 
                         if (types.ContainsKey(arrayName))
                         {
@@ -144,8 +147,8 @@ namespace Welririx.Core.ConfigurationNew
             }
 
             // For all other types, create a new and add it to the list.
-            output = new TypescriptInterface(type.Name, this);
-            types.Add(type.Name, output);
+            output = new TypescriptInterface(typeName, this);
+            types.Add(typeName, output);
 
             // Fields are added before properties; if a name appears in both, the first one added
             // is kept.
@@ -163,6 +166,26 @@ namespace Welririx.Core.ConfigurationNew
             }
 
             return output;
+        }
+
+
+        /// <summary>
+        /// A generic type is named by its definition and its arguments, so Box<int> becomes
+        /// Box_Int32 and each instantiation gets a valid name and entry of its own.
+        /// </summary>
+        private static String GetTypeName(Type type)
+        {
+            if (!type.IsGenericType)
+            {
+                return type.Name;
+            }
+
+            StringBuilder name = new StringBuilder(type.Name.Split('`')[0]);
+            foreach (Type argument in type.GetGenericArguments())
+            {
+                name.Append("_").Append(GetTypeName(argument));
+            }
+            return name.ToString();
         }
 
 

@@ -6,9 +6,17 @@ namespace Welririx.Core.ConfigurationNew.Tests
 
 	public class UtilityTests
 	{
+		public class Box<T>
+		{
+			public T Value;
+		}
+
 		public class Node
 		{
 			public string Name;
+			public string[] Tags;
+			public List<Box<int>> Sizes;
+			public List<Box<string>> Labels;
 			public int? Count { get; set; }
 			public Shade Shade { get; set; }
 			public List<Node> Children { get; set; }
@@ -21,7 +29,9 @@ namespace Welririx.Core.ConfigurationNew.Tests
 
 			generator.Convert(typeof(Node));
 
-			Assert.Equal("interface Node {\n\tName?: string;\n\tCount?: number;\n\tShade?: Shade;\n\tChildren?: Array<Node>;\n}\n\n"
+			Assert.Equal("interface Node {\n\tName?: string;\n\tTags?: Array<string>;\n\tSizes?: Array<Box_Int32>;\n\tLabels?: Array<Box_String>;\n"
+				+ "\tCount?: number;\n\tShade?: Shade;\n\tChildren?: Array<Node>;\n}\n\n"
+				+ "interface Box_Int32 {\n\tValue?: number;\n}\n\ninterface Box_String {\n\tValue?: string;\n}\n\n"
 				+ "enum Shade {\n\tRed = 0,\n\tGreen = 1,\n}\n\n", generator.ToString());
 		}
 
