@@ -80,11 +80,11 @@ namespace Welririx.Core.ConfigurationNew
 
         protected override void OnAfterRemoveChild(Element child)
         {
-            // Only the key is removed, so if a later duplicate shared this key it is not promoted
-            // into the lookup.
+            // Only the key is removed, and only if it maps to this child, so if a later duplicate
+            // shared this key it is not promoted into the lookup.
             string attributeValue = child.GetAttributeValue(this.LookupKeyAttributeName);
 
-            if (attributeValue != null)
+            if ((attributeValue != null) && object.ReferenceEquals(this.LookupChild(attributeValue), child))
             {
                 _Lookup.Remove(attributeValue);
             }
@@ -119,9 +119,9 @@ namespace Welririx.Core.ConfigurationNew
         {
             if (attributeName == this.LookupKeyAttributeName)
             {
-                // The old key is dropped before the new one is added; renaming "a" to "b" leaves
-                // only "b" mapping to the child.
-                if (formerValue != null)
+                // The old key is dropped, if it maps to this child, before the new one is added;
+                // renaming "a" to "b" leaves only "b" mapping to the child.
+                if ((formerValue != null) && object.ReferenceEquals(this.LookupChild(formerValue), child))
                 {
                     _Lookup.Remove(formerValue);
                 }
