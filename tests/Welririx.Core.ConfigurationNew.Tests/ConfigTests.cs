@@ -73,11 +73,14 @@ namespace Welririx.Core.ConfigurationNew.Tests
 			IEditableElement panel = root.AppendNewChild("panel");
 			panel.Children.Single().SetAttribute("title", "gone");
 			root.RemoveChild(panel);
+			IEditableElement footer = root.AppendNewChild("panel").AppendNewChild("footer");
+			footer.SetAttribute("title", "x");
+			footer.RemoveAttribute("title");
 			Assert.True(clone.IsDirty);
 
 			clone.Save("edit");
 
-			string expected = "settings[sites[site name=a value=5,site name=b],steps[step id=2,step id=1,step id=1]]";
+			string expected = "settings[sites[site name=a value=5,site name=b],steps[step id=2,step id=1,step id=1],panel[header,footer title=footer]]";
 			Assert.False(clone.IsDirty);
 			Assert.Equal(expected, Dump(clone.RootElement));
 			Assert.Equal(expected, Dump(original.RootElement));

@@ -194,8 +194,18 @@ namespace Welririx.Core.ConfigurationNew.Tests
 		}
 	}
 
+	/// <summary>
+	/// A part whose title is removed takes its tag name as its title.
+	/// </summary>
 	public class Part : LeafElement
 	{
+		protected override void OnAfterRemoveAttribute(string attributeName)
+		{
+			if (attributeName == "title")
+			{
+				SetStringAttribute("title", ((IEditableElement)this).TagName);
+			}
+		}
 	}
 
 	/// <summary>
