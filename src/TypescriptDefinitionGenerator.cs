@@ -170,7 +170,7 @@ namespace Welririx.Core.ConfigurationNew
 
 
         /// <summary>
-        /// A generic type is named by its definition and its arguments, so Box<int> becomes
+        /// A generic type is named by its definition and its arguments, so a Box of Int32 becomes
         /// Box_Int32 and each instantiation gets a valid name and entry of its own.
         /// </summary>
         private static String GetTypeName(Type type)
