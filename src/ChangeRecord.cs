@@ -27,10 +27,10 @@ namespace Welririx.Core.ConfigurationNew
             _Context = context;
             _ChangeLevel = changeLevel;
             XmlElement configuration = (XmlElement)document.SelectSingleNode("/child::*");
-            string qualifiedNodeId = configuration.GetAttribute("nextNodeId");
+            string nextNodeId = configuration.GetAttribute("nextNodeId");
             // Node ids handed out here are qualified with the change level. This keeps new ids
             // separate from those created at other levels.
-            _NextQualifiedNodeId = Utilities.QualifyNodeId(changeLevel, Int64.Parse(qualifiedNodeId));
+            _NextQualifiedNodeId = Utilities.QualifyNodeId(changeLevel, Int64.Parse(nextNodeId));
             _Document = document;
             _ChangeList = new List<ChangeStep>();
             _ConfigName = configName;
@@ -131,8 +131,8 @@ namespace Welririx.Core.ConfigurationNew
                 // will default to UFT-8 -- http://support.microsoft.com/kb/316077
                 XmlNode prologue = doc.CreateXmlDeclaration("1.0", null, null);
                 doc.AppendChild(prologue);
-                XmlNode existingPartialConfig = doc.CreateElement("CHANGES");
-                doc.AppendChild(existingPartialConfig);
+                XmlNode changes = doc.CreateElement("CHANGES");
+                doc.AppendChild(changes);
             }
             else
             {
@@ -140,15 +140,15 @@ namespace Welririx.Core.ConfigurationNew
             }
 
             // Now that we're starting to hit the disk, we need to time-stamp everything
-            long unixComplement = DateTime.UtcNow.Ticks;
-            string time = unixComplement.ToString();
+            long utcTicks = DateTime.UtcNow.Ticks;
+            string time = utcTicks.ToString();
             string date = DateTime.Now.ToString();
 
             string user = WindowsIdentity.GetCurrent().Name;
             string commentPlus = String.Format("{0}: {1}: {2}", user, date, comment);
             // The checksum is the tick count modulo a fixed number, so it depends only on the save
             // time, not on the content.
-            string happyBirthdayHAL9000 = (unixComplement % 8675309).ToString();
+            string checksum = (utcTicks % 8675309).ToString();
             
             // get the top
             XmlElement topNode = (XmlElement)doc.SelectSingleNode("/child::*");
@@ -172,7 +172,7 @@ namespace Welririx.Core.ConfigurationNew
             writer.Close();
 
             changeNode.SetAttribute("timeUtc", time);
-            changeNode.SetAttribute("checksum", happyBirthdayHAL9000);
+            changeNode.SetAttribute("checksum", checksum);
             changeNode.InnerXml = _CombinedSteps + stringWriter.ToString();
 
             try
@@ -192,8 +192,7 @@ namespace Welririx.Core.ConfigurationNew
                 throw new XmlException(String.Format(LocalizedStringWrapper.Error_SavingFile, fileName, e.Message), e);
             }
 
-            DateTime modified = File.GetLastWriteTimeUtc(fileName);
-            return modified;
+            return File.GetLastWriteTimeUtc(fileName);
         }
 
         private void UpdateDebugMerge(string comment, string dateString, string modbyString)

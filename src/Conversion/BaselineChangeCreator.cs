@@ -23,12 +23,12 @@ namespace Welririx.Core.ConfigurationNew.Conversion
             documentNew.AppendChild(documentNew.CreateElement("CHANGES"));
 
             // put the document into the change record
-            long unixComplement = DateTime.UtcNow.Ticks;
-            string time = unixComplement.ToString();
+            long utcTicks = DateTime.UtcNow.Ticks;
+            string time = utcTicks.ToString();
 
-            string dtWithoutMillis = DateTime.Now.Date.ToShortDateString();
+            string date = DateTime.Now.Date.ToShortDateString();
             string user = WindowsIdentity.GetCurrent().Name;
-            string comment = String.Format("{0}: {1}: {2}", user, dtWithoutMillis, "Initial create by ConversionUtils BaselineChangeCreator ");
+            string comment = String.Format("{0}: {1}: {2}", user, date, "Initial create by ConversionUtils BaselineChangeCreator ");
             XmlElement changes = (XmlElement) documentNew.SelectSingleNode("/child::node()");
             changes.AppendChild(documentNew.CreateComment(comment));
 
@@ -58,8 +58,7 @@ namespace Welririx.Core.ConfigurationNew.Conversion
                 else
                 {
                     long parentNodeId = Int64.Parse(((XmlElement)current.ParentNode).GetAttribute("nodeId"));
-                    String name = current.Name;
-                    new ConfigAddChildNode(parentNodeId,nodeId,name).ToXml(writer);
+                    new ConfigAddChildNode(parentNodeId,nodeId,current.Name).ToXml(writer);
                 }
                 foreach (XmlAttribute attr in current.Attributes)
                 {
@@ -67,9 +66,7 @@ namespace Welririx.Core.ConfigurationNew.Conversion
                     // CREATE steps, so they are not replayed as SET steps.
                     if (attr.Name != "nodeId" && attr.Name != "nextNodeId")
                     {
-                        string name = attr.Name;
-                        string value = attr.Value;
-                        new ConfigSetAttribute(nodeId,name,value).ToXml(writer);
+                        new ConfigSetAttribute(nodeId,attr.Name,attr.Value).ToXml(writer);
                     }
                 }
             }
