@@ -224,19 +224,17 @@ namespace Welririx.Core.ConfigurationNew
         //Sorts the Children of the Elements;
 		private void SortChildren()
 		{
-			var temp = new SortStabilizer[_Children.Count];
-			for (int i = 0; i < temp.Length; ++i)
+			var stabilizers = new SortStabilizer[_Children.Count];
+			for (int i = 0; i < stabilizers.Length; ++i)
 			{
-				temp[i] = new SortStabilizer(_Children[i], i);
+				stabilizers[i] = new SortStabilizer(_Children[i], i);
 			}
 
-			Comparison<SortStabilizer> comp = delegate(SortStabilizer x, SortStabilizer y) { return x.CompareTo(y); };
+			Array.Sort(stabilizers);
 
-			Array.Sort(temp, comp);
-
-			for (int i = 0; i < temp.Length; ++i)
+			for (int i = 0; i < stabilizers.Length; ++i)
 			{
-				_Children[i] = temp[i].Element;
+				_Children[i] = stabilizers[i].Element;
 			}
 		}
 
@@ -431,9 +429,7 @@ namespace Welririx.Core.ConfigurationNew
 
 		public Type GetChildElementType(string tagName)
 		{
-			var placeholder = this.CreateChildElement(tagName);
-			var type = placeholder.GetType();
-			return type;
+			return this.CreateChildElement(tagName).GetType();
 		}
 		#endregion
 		#endregion
@@ -459,7 +455,7 @@ namespace Welririx.Core.ConfigurationNew
 			bool first = false;
 			foreach (string identifier in identifierList)
 			{
-				string idVal = ((IEditableElement) this).GetAttributeValue(identifier);
+				string idVal = GetAttributeValue(identifier);
 				if (idVal != null)
 				{
 					if (!first)
@@ -929,8 +925,7 @@ namespace Welririx.Core.ConfigurationNew
 		/// </summary>
 		protected Element CopyAndAppend(Element elementToCopy)
 		{
-			Element elementToBeCopied = elementToCopy;
-			XmlElement elementNodeToBeCopied = elementToBeCopied._XmlElement;
+			XmlElement elementNodeToBeCopied = elementToCopy._XmlElement;
 
 			//Clone the node
 			var copiedXmlNode = (XmlElement) elementNodeToBeCopied.Clone();
@@ -1085,7 +1080,7 @@ namespace Welririx.Core.ConfigurationNew
 
 		protected void SetCharAttribute(string attributeName, char? attributeValue)
 		{
-			if ((int?) attributeValue == null)
+			if (attributeValue == null)
 			{
 				RemoveAttribute(attributeName);
 			}
@@ -1165,9 +1160,9 @@ namespace Welririx.Core.ConfigurationNew
 			if (IsNoRemovalForDefaultChildren)
 			{
 				var defaultChildList = GetDefaultChildTags();
-				if (defaultChildList != null && defaultChildList.Contains(((IEditableElement) child).TagName))
+				if (defaultChildList != null && defaultChildList.Contains(child.TagName))
 				{
-					throw new Exception("Cannot remove default node: " + ((IEditableElement) child).TagName);
+					throw new Exception("Cannot remove default node: " + child.TagName);
 				}
 			}
 		}
@@ -1465,17 +1460,15 @@ namespace Welririx.Core.ConfigurationNew
 		{
 			get
 			{
-				string rawOuterXml = _XmlElement.OuterXml;
-
 				var stringWriter = new StringWriter();
-				var tempDocument = new XmlTextWriter(stringWriter);
+				var writer = new XmlTextWriter(stringWriter);
 
-				tempDocument.Formatting = Formatting.Indented;
-				tempDocument.Indentation = 2;
-				tempDocument.IndentChar = ' ';
+				writer.Formatting = Formatting.Indented;
+				writer.Indentation = 2;
+				writer.IndentChar = ' ';
 
-				_XmlElement.WriteTo(tempDocument);
-				tempDocument.Flush();
+				_XmlElement.WriteTo(writer);
+				writer.Flush();
 				
 				return stringWriter.ToString();
 			}
@@ -1521,22 +1514,22 @@ namespace Welririx.Core.ConfigurationNew
 				IEditableElement newChildElement = ((IEditableElement)this).FindChildElement(childXmlElement.Name, attributes);
 				if (newChildElement != null && !allowMerge)
 				{
-					foreach (var lvIdentifier in newChildElement.GetIdentifiers())
+					foreach (var identifier in newChildElement.GetIdentifiers())
 					{
 						// Only the first identifier is changed (see the break). A numeric value
 						// becomes one more than the largest numeric value among the children.
 						// Example: siblings 3 and 7 with an incoming 5 give "8". Any other value
 						// becomes "Copy Of" followed by the matching child's value.
-						var currentIdentifier = attributes[lvIdentifier];
+						var currentIdentifier = attributes[identifier];
 						long result = 0;
 						if (Int64.TryParse(currentIdentifier, out result))
 						{
-							attributes[lvIdentifier] = GetMaxIdentifier(result, lvIdentifier);
+							attributes[identifier] = GetMaxIdentifier(result, identifier);
 						}
 						else
 						{
-							attributes[lvIdentifier] = String.Format("Copy Of {0}",
-							                                         ((IEditableElement) newChildElement).GetAttributeValue(lvIdentifier));
+							attributes[identifier] = String.Format("Copy Of {0}",
+							                                         newChildElement.GetAttributeValue(identifier));
 						}
 						break;
 					}
@@ -1592,14 +1585,14 @@ namespace Welririx.Core.ConfigurationNew
 		}
 
 		//Finds the highest numeric identifier among the children and returns the next one
-		private string GetMaxIdentifier(long currentIdentifier, string lvIdentifier)
+		private string GetMaxIdentifier(long currentIdentifier, string identifier)
 		{
 			long max = currentIdentifier;
 
 			Children.ToList().ForEach(delegate(Element x)
 			{
 				long temp;
-				if (long.TryParse(x.GetAttributeValue(lvIdentifier), out temp))
+				if (long.TryParse(x.GetAttributeValue(identifier), out temp))
 				{
 					if (temp > max)
 					{
@@ -1709,8 +1702,7 @@ namespace Welririx.Core.ConfigurationNew
 		/// <returns></returns>
 		private bool IsIdentifier(string attributeName)
 		{
-			var o = from s in ((IEditableElement) this).GetEditableAttributes() where s.Key == attributeName && s.Value.IsIdentifier select s;
-			return o.Any();
+			return (from s in ((IEditableElement) this).GetEditableAttributes() where s.Key == attributeName && s.Value.IsIdentifier select s).Any();
 		}
 
 		///<summary>
