@@ -23,16 +23,14 @@ namespace Welririx.Core.ConfigurationNew
                 {
                     if (_ConfigLevelsSorted == null)
                     {
-                        Array array = Enum.GetValues(typeof (ChangeLevel));
                         List<ChangeLevel> list = new List<ChangeLevel>();
-                        foreach (ChangeLevel level in array)
+                        foreach (ChangeLevel level in Enum.GetValues(typeof (ChangeLevel)))
                             list.Add(level);
                         // Sorting by enum value makes index 0 the earliest level and the last
                         // index the latest. The localization checks below rely on this same
                         // numeric order.
                         list.Sort();
-                        IList<ChangeLevel> sorted = list.AsReadOnly();
-                        _ConfigLevelsSorted = sorted;
+                        _ConfigLevelsSorted = list.AsReadOnly();
                     }
                 }
             }

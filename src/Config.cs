@@ -468,11 +468,7 @@ namespace Welririx.Core.ConfigurationNew
             }
 
             ConstructorInfo ci = configType.GetConstructor(types);
-            object o = ci.Invoke(args);
-
-            // Cast the object
-            //
-            Config loadedConfig = (Config)o;
+            Config loadedConfig = (Config)ci.Invoke(args);
 
             // The name must be set before LoadFromXml, which merges files by that name.
             loadedConfig._ConfigName = loadedConfig.GetConfigName();
@@ -576,9 +572,7 @@ namespace Welririx.Core.ConfigurationNew
         {
             // The element is created by the current document but not attached; the caller decides
             // where it goes.
-            XmlElement newNode = _Document.CreateElement(tagName);
-
-            return newNode;
+            return _Document.CreateElement(tagName);
         }
 
 
