@@ -46,7 +46,7 @@ namespace Welririx.Core.ConfigurationNew
         }
 
 
-        protected T GetChild(int index)
+        protected new T GetChild(int index)
         {
             return (T)base.GetChild(index);
         }

@@ -264,10 +264,10 @@ namespace Welririx.Core.ConfigurationNew
 		/// </summary>
 		internal string CreateDebugMergeFileName(string configName)
 		{
-			string changeLogFormat = "{2}_debug.config";
+			string debugFileFormat = "{2}_debug.config";
 
 			string filename = string.Format(
-				changeLogFormat,
+				debugFileFormat,
 				null,
 				null,
 				configName);
